@@ -648,9 +648,12 @@ namespace AccountReconciliationApp
             return totalSettlementAmount;
         }
 
+        private bool isExiting = false; // Mono 的 Application.Exit 会再次触发本窗口的 FormClosing
         protected override void OnFormClosing(FormClosingEventArgs e)//闭退成功
         {
             base.OnFormClosing(e);
+            if (isExiting) return;
+            isExiting = true;
             Application.Exit();
         }
 
@@ -1164,7 +1167,7 @@ namespace AccountReconciliationApp
         {
             decimal totalAmount = 0;
 
-            string serverName = "pos-server.example";
+            string serverName = System.Configuration.ConfigurationManager.AppSettings["DbServer"] ?? "pos-server.example";
             string databaseName = "cyzymis_v7";
             string username = "<db-user>";
             string password = "<db-password>";
