@@ -584,7 +584,7 @@ namespace AccountReconciliationApp
                         {
                             if (parts.Length > settlementAmountColumn)
                             {
-                                string settlementAmountStr = parts[settlementAmountColumn].Trim();
+                                string settlementAmountStr = parts[settlementAmountColumn].Trim().TrimEnd('元');
                                 if (!string.IsNullOrEmpty(settlementAmountStr))
                                 {
                                     decimal settlementAmount;
@@ -631,13 +631,13 @@ namespace AccountReconciliationApp
             {
                 if (row.Cells[0].Value?.ToString() == "合计")
                 {
-                    // 假设第六列（索引为5）是结算金额
-                    int settlementAmountColumn = 5;
+                    // 第七列（索引为6）是结算金额
+                    int settlementAmountColumn = 6;
                     if (row.Cells[settlementAmountColumn].Value != null)
                     {
                         Console.WriteLine(string.Format("结算金额列的值: {0}", row.Cells[settlementAmountColumn].Value));
                         decimal settlementAmount;
-                        if (decimal.TryParse(row.Cells[settlementAmountColumn].Value.ToString(), out settlementAmount))
+                        if (decimal.TryParse(row.Cells[settlementAmountColumn].Value.ToString().TrimEnd('元'), out settlementAmount))
                         {
                             totalSettlementAmount = settlementAmount;
                             break;
@@ -817,6 +817,7 @@ namespace AccountReconciliationApp
                     e.ColumnIndex == dataGridView.Columns["Column3"].Index)
                 {
                     CalculateSoldColumn();
+                    CalculateSettlementAmount();
                 }
 
                 if (e.ColumnIndex == dataGridView.Columns["Column4"].Index ||
@@ -971,6 +972,10 @@ namespace AccountReconciliationApp
                         }
                         row.Append(cellValue);
                     }
+                }
+                else
+                {
+                    row.Append(",,"); // 没有支出的行也保留支出、金额两列
                 }
 
                 // 记录砂糖云数据库合计金额        
@@ -2027,7 +2032,7 @@ namespace AccountReconciliationApp
             {
                 if (row.Cells[0].Value?.ToString() == "合计")
                 {
-                    if (row.Cells[1].Value != null && decimal.TryParse(row.Cells[1].Value.ToString(), out decimal amount))
+                    if (row.Cells[6].Value != null && decimal.TryParse(row.Cells[6].Value.ToString().TrimEnd('元'), out decimal amount))
                     {
                         totalAmount = amount;
                         break;
