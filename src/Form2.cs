@@ -1030,7 +1030,7 @@ namespace AccountReconciliationApp
             }
 
             //注：文件格式是<| 年月日时分秒.csv"|>的单一格式
-            string fileName = tabulationDateTimePicker.Value.ToString("yyyy年MM月dd日HH时mm分ss秒");
+            string fileName = tabulationDateTimePicker.Value.ToString("yyyy年MM月dd日HH点mm分ss秒");
             string filePath = Path.Combine(dataSavePath, fileName + ".csv");
 
             if (File.Exists(filePath))

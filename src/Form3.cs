@@ -28,10 +28,6 @@ namespace AccountReconciliationApp
             this.Text = "设置";
             this.Size = new Size(340, 320);
             this.StartPosition = FormStartPosition.CenterParent;
-            if (System.IO.File.Exists("TB.ico"))
-            {
-                this.Icon = new Icon("TB.ico");
-            }
 
             currentPasswordTextBox = AddTextBox("当前密码：", 20, '*');
             hintLabel = new Label();
