@@ -37,20 +37,12 @@ namespace AccountReconciliationApp
             newPasswordTextBox = AddTextBox("新密码：", 70, '*');
             newHintTextBox = AddTextBox("新密码提示：", 100, '\0');
 
-            Button confirmButton = new Button();
-            confirmButton.Text = "确定";
-            confirmButton.Location = new Point(100, 130);
-            confirmButton.Click += ConfirmButton_Click;
-            this.Controls.Add(confirmButton);
+            AddButton("确定", 130, ConfirmButton_Click);
 
             productNameTextBox = AddTextBox("商品名称：", 180, '\0');
             productPriceTextBox = AddTextBox("单价：", 210, '\0');
 
-            Button addProductButton = new Button();
-            addProductButton.Text = "新增商品";
-            addProductButton.Location = new Point(100, 240);
-            addProductButton.Click += AddProductButton_Click;
-            this.Controls.Add(addProductButton);
+            AddButton("新增商品", 240, AddProductButton_Click);
 
             this.Load += (s, e) => hintLabel.Text = "提示：" + PasswordHint;
         }
@@ -69,6 +61,15 @@ namespace AccountReconciliationApp
             textBox.PasswordChar = passwordChar;
             this.Controls.Add(textBox);
             return textBox;
+        }
+
+        private void AddButton(string text, int top, EventHandler click)
+        {
+            Button button = new Button();
+            button.Text = text;
+            button.Location = new Point(100, top);
+            button.Click += click;
+            this.Controls.Add(button);
         }
 
         private void ConfirmButton_Click(object sender, EventArgs e)
