@@ -680,7 +680,7 @@ namespace AccountReconciliationApp
             if (e.Button == MouseButtons.Right && e.RowIndex >= 0)
             {
                 // 选中该行
-                dataGridView.Rows[e.RowIndex].Selected = true;
+                BeginInvoke((Action)(() => dataGridView.Rows[e.RowIndex].Selected = true));
                 // 显示右键菜单项
                 Point location = Control.MousePosition;
                 contextMenuStrip.Show(location);
@@ -1617,6 +1617,8 @@ namespace AccountReconciliationApp
                     dataGridView.Rows[newRowIndex].Cells["Column7"].Value = textBox.Text;
                 }
             }
+            // 新增商品后重新计算，合计行回到最后
+            CalculateSettlementAmount();
             dataGridView.Refresh();
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -54,6 +55,30 @@ namespace AccountReconciliationApp.Tests
             Assert.Equal("合计: 90.0元", Field<Label>(form2, "totalLabel").Text);
             Assert.Equal(90m, form2.GetSettlementAmountFromTotalRow());
             Assert.Equal(90m, form2.GetTotalAmountFromDataGridView());
+        }
+
+        [Fact]
+        public void AddedProductGoesAboveTotalRow()
+        {
+            EditStock();
+
+            form2.AddProduct("Cola", "3.5");
+
+            var names = grid.Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).Select(r => (string)r.Cells[0].Value).ToList();
+            Assert.Equal(new[] { "Cola", "合计" }, names.Skip(names.Count - 2));
+        }
+
+        [Fact]
+        public void RightClickDeleteRemovesRow()
+        {
+            Rectangle cell = grid.GetCellDisplayRectangle(0, 0, false);
+            Call(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, cell.X + 5, cell.Y + 5, 0)); // 经过表格自己的鼠标处理
+            Application.DoEvents();
+
+            var messages = Answering(() => Field<ContextMenuStrip>(form2, "contextMenuStrip").Items[0].PerformClick());
+
+            Assert.Equal(new[] { "确定要删除选中的行吗？", "删除成功！" }, messages);
+            Assert.DoesNotContain(grid.Rows.Cast<DataGridViewRow>(), r => (string)r.Cells[0].Value == "瑞丽江");
         }
 
         [Fact]
