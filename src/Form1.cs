@@ -86,6 +86,7 @@ namespace AccountReconciliationApp
                 // 保存新密码到文件
                 File.WriteAllText(passwordFilePath, password);
             }
+            settingsForm.Dispose(); // 用 ShowDialog 显示的窗口关闭后不会自动释放
         }
 
         private async void Form1_Load(object sender, EventArgs e)

@@ -91,22 +91,17 @@ namespace AccountReconciliationApp
         private DateTimePicker startDateTimePicker;
         private DateTimePicker endDateTimePicker;
 
-        // 阿里云OSS配置信息
-        private const string accessKeyId = "<your-access-key-id>";
-        private const string accessKeySecret = "<your-access-key-secret>";
+        // 阿里云OSS配置信息（密钥写在 App.config 里）
+        private static readonly string accessKeyId = System.Configuration.ConfigurationManager.AppSettings["OssAccessKeyId"];
+        private static readonly string accessKeySecret = System.Configuration.ConfigurationManager.AppSettings["OssAccessKeySecret"];
         private const string endpoint = "oss-cn-chengdu.aliyuncs.com";
         private const string bucketName = "example-bucket";
         private OssClient ossClient;
 
         private System.ComponentModel.IContainer components = null;               
 
-        public Form2()
+        public Form2() : this(null, null) // 面板、按钮都在带密码的构造函数里创建
         {
-            InitializeComponent();
-            dataSavePath = Application.StartupPath + "\\SavedData\\";
-            InitializeAmountTextBoxes();
-            InitializeOssClient();
-            Icon = new Icon("TB.ico");
         }
 
         public Form2(string password, string passwordHint)
@@ -1159,7 +1154,11 @@ namespace AccountReconciliationApp
             DateTime startDate = startDateTimePicker.Value;
             DateTime endDate = endDateTimePicker.Value;
 
-            decimal totalAmount = await QueryDatabaseAsync(startDate, endDate);
+            decimal? totalAmount = await QueryDatabaseAsync(startDate, endDate);
+            if (totalAmount == null)
+            {
+                return; // 查询出错，错误已经提示过
+            }
 
             // 显示调取数据后的消息框
             MessageBox.Show("数据调取成功");
@@ -1168,14 +1167,14 @@ namespace AccountReconciliationApp
             amountTextBox1.Text = totalAmount.ToString();
         }
 
-        private async Task<decimal> QueryDatabaseAsync(DateTime startDate, DateTime endDate)
+        private async Task<decimal?> QueryDatabaseAsync(DateTime startDate, DateTime endDate)
         {
             decimal totalAmount = 0;
 
             string serverName = System.Configuration.ConfigurationManager.AppSettings["DbServer"] ?? "pos-server.example";
             string databaseName = "cyzymis_v7";
-            string username = "<db-user>";
-            string password = "<db-password>";
+            string username = System.Configuration.ConfigurationManager.AppSettings["DbUser"];
+            string password = System.Configuration.ConfigurationManager.AppSettings["DbPassword"];
 
             try
             {
@@ -1204,11 +1203,13 @@ namespace AccountReconciliationApp
                         {
                             Trace.WriteLine("查询数据库时出现 SQL 错误：" + sqlEx.Message);
                             MessageBox.Show("查询数据库时出现 SQL 错误，请稍后重试或联系管理员。", "错误", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                            return null;
                         }
                         catch (Exception ex)
                         {
                             Trace.WriteLine("查询数据库时出错：" + ex.Message);
                             MessageBox.Show("查询数据库时出错，请稍后重试或联系管理员。", "错误", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                            return null;
                         }
                     }
                 }
@@ -1217,6 +1218,7 @@ namespace AccountReconciliationApp
             {
                 Trace.WriteLine("创建数据库连接时出错：" + ex.Message);
                 MessageBox.Show("创建数据库连接时出错，请稍后重试或联系管理员。", "错误", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return null;
             }
 
             return totalAmount;
@@ -1721,10 +1723,10 @@ namespace AccountReconciliationApp
             // 创建一个新的 PasswordInputForm 实例
             PasswordInputForm passwordInputForm = new PasswordInputForm();//密码输入窗口
 
-            // 显示 PasswordInputForm 窗体，并检查是否点击了“确定”按钮
-            if (passwordInputForm.ShowDialog() == DialogResult.OK)
+            // 显示 PasswordInputForm 窗体，并检查是否点击了“确定”按钮、密码是否正确
+            if (passwordInputForm.ShowDialog() == DialogResult.OK && passwordInputForm.Password == password)
             {
-                // 如果点击了“确定”按钮，则执行原有的逻辑
+                // 如果点击了“确定”按钮且密码正确，则执行原有的逻辑
                 string enteredPassword = passwordInputForm.Password;
                 // 确保延续既有密码模块，并继续保留表格切换功能
                 dataEntryPanel.Visible = true;
@@ -1732,7 +1734,7 @@ namespace AccountReconciliationApp
             }
             else
             {
-                // 如果点击了“取消”按钮，可以选择显示一个消息框              
+                // 如果点击了“取消”按钮或密码错误，显示一个消息框
                 MessageBox.Show("密码错误，请重新输入。", "错误", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
@@ -2168,14 +2170,19 @@ namespace AccountReconciliationApp
                     localFileNames.Add(Path.GetFileName(localFile));
                 }
 
-                // 获取OSS文件列表
+                // 获取OSS文件列表（每次只列出一页，从 NextMarker 接着列出下一页）
                 ListObjectsRequest listObjectsRequest = new ListObjectsRequest(bucketName);
-                ObjectListing objectListing = ossClient.ListObjects(listObjectsRequest);
+                ObjectListing objectListing;
                 List<string> ossFileNames = new List<string>();
-                foreach (OssObjectSummary ossObject in objectListing.ObjectSummaries)
+                do
                 {
-                    ossFileNames.Add(ossObject.Key);
-                }
+                    objectListing = ossClient.ListObjects(listObjectsRequest);
+                    foreach (OssObjectSummary ossObject in objectListing.ObjectSummaries)
+                    {
+                        ossFileNames.Add(ossObject.Key);
+                    }
+                    listObjectsRequest.Marker = objectListing.NextMarker;
+                } while (objectListing.IsTruncated);
 
                 // 将本地比云端多的文件同步到云端
                 foreach (string localFileName in localFileNames)

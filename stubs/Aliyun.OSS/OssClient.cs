@@ -1,6 +1,6 @@
 // 替身：阿里云 OSS SDK 在这里取不到，云端也连不上。
 // 这里只写程序调用到的成员，每个存储桶就是工作目录下的 oss/<bucket>/ 文件夹，
-// 上传、列举、下载都真的复制、列出、读取其中的文件；对象不存在时抛出异常。
+// 上传、列举、下载都真的复制、列出（按页）、读取其中的文件；对象不存在时抛出异常。
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,6 +14,8 @@ namespace Aliyun.OSS
         {
             // 本地替身不连接云端，地址和密钥不用
         }
+
+        private const int PageSize = 100; // 一次列举最多返回的对象数
 
         // 存储桶对应的本地文件夹
         private static string BucketFolder(string bucketName)
@@ -34,9 +36,14 @@ namespace Aliyun.OSS
             ObjectListing listing = new ObjectListing();
             if (Directory.Exists(folder))
             {
-                listing.ObjectSummaries = Directory.GetFiles(folder)
-                    .Select(f => new OssObjectSummary { Key = Path.GetFileName(f) })
+                // 和云端一样：按键名排序，从 Marker 之后开始，一页最多 100 个，列不完时给出 NextMarker
+                List<string> keys = Directory.GetFiles(folder).Select(Path.GetFileName)
+                    .Where(k => string.CompareOrdinal(k, listObjectsRequest.Marker ?? "") > 0)
+                    .OrderBy(k => k, StringComparer.Ordinal)
                     .ToList();
+                listing.ObjectSummaries = keys.Take(PageSize).Select(k => new OssObjectSummary { Key = k }).ToList();
+                listing.IsTruncated = keys.Count > PageSize;
+                listing.NextMarker = listing.IsTruncated ? keys[PageSize - 1] : null;
             }
             return listing;
         }
@@ -60,11 +67,17 @@ namespace Aliyun.OSS
         }
 
         public string BucketName { get; }
+
+        public string Marker { get; set; }
     }
 
     public class ObjectListing
     {
         public IEnumerable<OssObjectSummary> ObjectSummaries { get; set; } = new List<OssObjectSummary>();
+
+        public bool IsTruncated { get; set; }
+
+        public string NextMarker { get; set; }
     }
 
     public class OssObjectSummary

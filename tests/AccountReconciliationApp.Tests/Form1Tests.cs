@@ -29,6 +29,10 @@ namespace AccountReconciliationApp.Tests
             Assert.Equal("瑞丽江", products[0].Cells["Column0"].Value);
             Assert.Equal("3元", products[0].Cells["Column5"].Value);
             Assert.Equal("15元", products.Single(r => (string)r.Cells[0].Value == "劲酒").Cells["Column5"].Value);
+            using (var plain = new Form2()) // 无参构造得到同样的主窗口
+            {
+                Assert.Equal(grid.Rows.Count, Field<DataGridView>(plain, "dataGridView").Rows.Count);
+            }
             form2.Dispose();
         }
 

@@ -118,6 +118,8 @@ namespace AccountReconciliationApp.Tests
             if (Directory.Exists("oss")) Directory.Delete("oss", true);
             Directory.CreateDirectory(bucket);
             File.WriteAllText(Path.Combine(bucket, "云端.csv"), "名称\n云端");
+            string[] firstPage = Enumerable.Range(0, 100).Select(i => i.ToString("D3")).ToArray(); // 云端.csv 排在第二页
+            foreach (string name in firstPage) File.WriteAllText(Path.Combine(bucket, name + ".csv"), "");
             File.WriteAllText(Path.Combine(form2.DataSavePath, "本地.csv"), "名称\n本地");
 
             var messages = Answering(() => Click(form2, "UpdateDataButton_Click"));
@@ -125,7 +127,7 @@ namespace AccountReconciliationApp.Tests
             Assert.Equal(new[] { "本地文件 本地.csv 上传到OSS成功！", "数据更新完成！" }, messages);
             Assert.Equal("名称\n本地", File.ReadAllText(Path.Combine(bucket, "本地.csv")));
             Assert.Equal("名称\n云端", File.ReadAllText(Path.Combine(form2.DataSavePath, "云端.csv")));
-            Assert.Equal(new[] { "本地", "云端" }.OrderBy(s => s), Field<ComboBox>(form2, "savedTablesComboBox").Items.Cast<string>().OrderBy(s => s));
+            Assert.Equal(firstPage.Concat(new[] { "本地", "云端" }).OrderBy(s => s), Field<ComboBox>(form2, "savedTablesComboBox").Items.Cast<string>().OrderBy(s => s));
         }
 
         [Fact]
@@ -154,11 +156,19 @@ namespace AccountReconciliationApp.Tests
         [Fact]
         public void PasswordDialogGuardsReconciliationAndDelete()
         {
+            Func<string, Action<Form>> enter = password => dialog =>
+            {
+                dialog.Controls.OfType<TextBox>().Single().Text = password;
+                ((Button)dialog.AcceptButton).PerformClick();
+            };
             Panel cover = Field<Panel>(form2, "reconciliationPanel");
             var messages = Answering(() => Click(form2, "ReconciliationButton_Click"), dialog => ((Button)dialog.CancelButton).PerformClick());
             Assert.Equal(new[] { "密码错误，请重新输入。" }, messages);
             Assert.True(cover.Visible);
-            Answering(() => Click(form2, "ReconciliationButton_Click"), dialog => ((Button)dialog.AcceptButton).PerformClick());
+            messages = Answering(() => Click(form2, "ReconciliationButton_Click"), enter("000000"));
+            Assert.Equal(new[] { "密码错误，请重新输入。" }, messages);
+            Assert.True(cover.Visible);
+            Answering(() => Click(form2, "ReconciliationButton_Click"), enter("123456"));
             Assert.False(cover.Visible);
 
             Call(form2, "SaveMultipleDataGridViewsToFile");
@@ -167,11 +177,7 @@ namespace AccountReconciliationApp.Tests
             string file = Directory.GetFiles(form2.DataSavePath).Single();
             foreach (string password in new[] { "000000", "123456" })
             {
-                messages = Answering(() => Click(form2, "DeleteButton_Click"), dialog =>
-                {
-                    dialog.Controls.OfType<TextBox>().Single().Text = password;
-                    ((Button)dialog.AcceptButton).PerformClick();
-                });
+                messages = Answering(() => Click(form2, "DeleteButton_Click"), enter(password));
                 Assert.Equal(password == "123456" ? "删除成功！" : "密码错误，删除失败！", messages.Single());
                 Assert.Equal(password != "123456", File.Exists(file));
             }
