@@ -29,7 +29,7 @@ namespace AccountReconciliationApp
         public TextBox amountTextBox10;
         public TextBox amountTextBox11;
         public TextBox amountTextBox12;
-        public TextBox textBox20;  //对话框创建
+        public TextBox consumptionTextBox;  //消费
 
         public event EventHandler SavedTablesComboBoxSelectedIndexChanged;
         public event EventHandler TotalSettlementAmountUpdated;
@@ -396,11 +396,11 @@ namespace AccountReconciliationApp
             dataEntryPanel.Controls.Add(amountTextBox12);
             amountTextBox12.BringToFront();
 
-            textBox20 = new TextBox(); // 新增文本框
-            textBox20.Location = new Point(800, 128); // 设置位置
-            textBox20.Size = new Size(242, 20); // 设置大小
-            textBox20.Multiline = true;
-            dataEntryPanel.Controls.Add(textBox20);
+            consumptionTextBox = new TextBox(); // 新增文本框
+            consumptionTextBox.Location = new Point(800, 128); // 设置位置
+            consumptionTextBox.Size = new Size(242, 20); // 设置大小
+            consumptionTextBox.Multiline = true;
+            dataEntryPanel.Controls.Add(consumptionTextBox);
 
 
             // 初始化顶部信息布局
@@ -983,20 +983,20 @@ namespace AccountReconciliationApp
                     row.Append(",");
                 }
 
-                // 记录备注信息
+                // 记录消费信息
                 if (i == 0)
                 {
-                    // 将备注内容添加到第一行的末尾
-                    string quotedRemarkContent = textBox20.Text;
-                    if (quotedRemarkContent.Contains(","))
+                    // 将消费内容添加到第一行的末尾
+                    string quotedConsumptionContent = consumptionTextBox.Text;
+                    if (quotedConsumptionContent.Contains(","))
                     {
-                        quotedRemarkContent = "\"" + quotedRemarkContent + "\"";
+                        quotedConsumptionContent = "\"" + quotedConsumptionContent + "\"";
                     }
-                    row.Append("," + quotedRemarkContent);
+                    row.Append("," + quotedConsumptionContent);
                 }
                 else
                 {
-                    row.Append(","); // 只在第一行记录备注
+                    row.Append(","); // 只在第一行记录消费
                 }
 
                 // 记录备注信息
@@ -1382,7 +1382,7 @@ namespace AccountReconciliationApp
             {
                 if (amountTextBox1 == null || amountTextBox2 == null || amountTextBox3 == null || amountTextBox4 == null ||
                     amountTextBox5 == null || amountTextBox6 == null || amountTextBox7 == null || amountTextBox8 == null ||
-                    amountTextBox9 == null || amountTextBox10 == null || amountTextBox11 == null || textBox20 == null)
+                    amountTextBox9 == null || amountTextBox10 == null || amountTextBox11 == null || consumptionTextBox == null)
                 {
                     MessageBox.Show("文本框未正确初始化，请检查代码。", "错误", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
@@ -1400,7 +1400,7 @@ namespace AccountReconciliationApp
                 decimal v10 = GetDecimalValue(amountTextBox10);
                 decimal v11 = GetDecimalValue(amountTextBox11);
                 decimal v12 = GetDecimalValue(amountTextBox12);
-                decimal v20 = GetDecimalValue(textBox20);
+                decimal v20 = GetDecimalValue(consumptionTextBox);
 
                 decimal v3Result = v1 - v2;
                 amountTextBox3.Text = v3Result.ToString();
@@ -1788,7 +1788,7 @@ namespace AccountReconciliationApp
                     {
                         string[] lines = File.ReadAllLines(filePath, Encoding.UTF8);//读取文件内容 对接数据格式utf-8
 
-                        // 应用现有工作 同步抓取 amountTextBox1 | textBox20 | 备注字段 的赋值
+                        // 应用现有工作 同步抓取 amountTextBox1 | consumptionTextBox | 备注字段 的赋值
 
                         // 从首行搜索到全文字符串类型给 amountTextBox1的值启用字符形式
                         if (amountTextBox1 != null)
@@ -1841,24 +1841,24 @@ namespace AccountReconciliationApp
                             }
                         }
 
-                        if (textBox20 != null && lines.Length > 1)//回显 textBox20 的内容
+                        if (consumptionTextBox != null && lines.Length > 1)//回显 consumptionTextBox 的内容
                         {
                             // 解析表头
                             string[] headers = lines[0].Split(',');
 
                             // 查找某个表头
-                            int desiredHeaderIndex = -1;
+                            int consumptionHeaderIndex = -1;
                             for (int i = 0; i < headers.Length; i++)
                             {
                                 if (headers[i].Trim() == "textBox20数据")
                                 {
-                                    desiredHeaderIndex = i;
+                                    consumptionHeaderIndex = i;
                                     break;
                                 }
                             }
 
                             // 如果找到了目标列
-                            if (desiredHeaderIndex != -1)
+                            if (consumptionHeaderIndex != -1)
                             {
                                 // 确保至少还有一行数据
                                 if (lines.Length > 1)
@@ -1867,10 +1867,10 @@ namespace AccountReconciliationApp
                                     string[] values = lines[1].Split(',');
 
                                     // 确保第二行有足够的列
-                                    if (values.Length > desiredHeaderIndex)
+                                    if (values.Length > consumptionHeaderIndex)
                                     {
-                                        string remarkContent = values[desiredHeaderIndex].Trim(new char[] { '"' });
-                                        textBox20.Text = remarkContent;
+                                        string consumptionContent = values[consumptionHeaderIndex].Trim(new char[] { '"' });
+                                        consumptionTextBox.Text = consumptionContent;
                                     }
                                 }
                             }

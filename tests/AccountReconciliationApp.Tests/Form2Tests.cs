@@ -86,7 +86,7 @@ namespace AccountReconciliationApp.Tests
         {
             EditStock();
             form2.amountTextBox1.Text = "888.5";
-            form2.textBox20.Text = "20";
+            form2.consumptionTextBox.Text = "20";
             Remark.Text = "交班备注";
 
             var messages = Answering(() => Click(form2, "SaveButton_Click"));
@@ -97,13 +97,13 @@ namespace AccountReconciliationApp.Tests
             Assert.All(File.ReadAllLines(file), line => Assert.Equal(15, line.Split(',').Length));
             Assert.EndsWith("Settlement Amount: 90.0", form2.ReadDataFromFile(file));
 
-            form2.amountTextBox1.Text = form2.textBox20.Text = Remark.Text = "";
+            form2.amountTextBox1.Text = form2.consumptionTextBox.Text = Remark.Text = "";
             Product("劲酒").Cells["Column1"].Value = null;
             messages = Answering(() => Field<ComboBox>(form2, "savedTablesComboBox").SelectedIndex = 0);
 
             Assert.Empty(messages);
             Assert.Equal("888.5", form2.amountTextBox1.Text);
-            Assert.Equal("20", form2.textBox20.Text);
+            Assert.Equal("20", form2.consumptionTextBox.Text);
             Assert.Equal("交班备注", Remark.Text);
             Assert.Equal("10", Product("劲酒").Cells["Column1"].Value);
             Assert.Equal("90.0元", Field<TextBox>(form2, "amountTextBox4").Text);
@@ -144,7 +144,7 @@ namespace AccountReconciliationApp.Tests
             Field<TextBox>(form2, "amountTextBox4").Text = "90元";
             form2.amountTextBox8.Text = "10";
             form2.amountTextBox10.Text = "5";
-            form2.textBox20.Text = "20";
+            form2.consumptionTextBox.Text = "20";
 
             Click(form2, "CalculateButton_Click");
 
