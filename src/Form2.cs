@@ -835,12 +835,12 @@ namespace AccountReconciliationApp
             {
                 if (!row.IsNewRow)
                 {
-                    string warehouseValue = row.Cells["Column1"]?.Value?.ToString();
+                    string stockValue = row.Cells["Column1"]?.Value?.ToString();
                     string inboundValue = row.Cells["Column2"]?.Value?.ToString();
                     string remainingValue = row.Cells["Column3"]?.Value?.ToString();
 
-                    int warehouseNumber = 0;
-                    if (!string.IsNullOrEmpty(warehouseValue) && int.TryParse(warehouseValue, out warehouseNumber))
+                    int stockNumber = 0;
+                    if (!string.IsNullOrEmpty(stockValue) && int.TryParse(stockValue, out stockNumber))
                     {
                     }
                     else
@@ -863,7 +863,7 @@ namespace AccountReconciliationApp
                     {
                     }
 
-                    int soldQuantity = warehouseNumber + inboundNumber - remainingNumber;
+                    int soldQuantity = stockNumber + inboundNumber - remainingNumber;
 
                     if (row.Cells["Column4"] != null)
                     {
@@ -885,17 +885,17 @@ namespace AccountReconciliationApp
             // 正确地添加总行的开头，确保包含所有列
             csvContent.AppendLine("名称,库存,入库,剩余,出售,单价,结算金额,班次,收银员,备用金,支出,金额,数据库合计金额,textBox20数据,备注文本框数据");
             DataGridView warehouseDataGridView = this.dataGridView;
-            DataGridView outboundDataGridView = null;
+            DataGridView expenseDataGridView = null;
             if (dataEntryPanel != null)
             {
-                outboundDataGridView = Class1.GetDataGridView(dataEntryPanel);
+                expenseDataGridView = Class1.GetDataGridView(dataEntryPanel);
             }
 
             // 调试代码，输出两个 DataGridView 的行数和名称
             Console.WriteLine($"Form2 DataGridView 名称: {warehouseDataGridView.Name}, 行数: {warehouseDataGridView.Rows.Count}");
-            if (outboundDataGridView != null)
+            if (expenseDataGridView != null)
             {
-                Console.WriteLine($"Class1 DataGridView 名称: {outboundDataGridView.Name}, 行数: {outboundDataGridView.Rows.Count}");
+                Console.WriteLine($"Class1 DataGridView 名称: {expenseDataGridView.Name}, 行数: {expenseDataGridView.Rows.Count}");
             }
             else
             {
@@ -903,7 +903,7 @@ namespace AccountReconciliationApp
             }
 
             // 实现两个表格的逐行循环对接和赋值
-            int maxRows = Math.Max(warehouseDataGridView.Rows.Count, outboundDataGridView != null ? outboundDataGridView.Rows.Count : 0);
+            int maxRows = Math.Max(warehouseDataGridView.Rows.Count, expenseDataGridView != null ? expenseDataGridView.Rows.Count : 0);
 
             TextBox textBox = dataEntryPanel.Controls
                      .OfType<TextBox>() // 筛选出 TextBox 控件
@@ -954,13 +954,13 @@ namespace AccountReconciliationApp
                 row.Append("," + cashierComboBox.SelectedItem?.ToString());
                 row.Append("," + pettyCashComboBox.SelectedItem?.ToString());
 
-                // 记录出库列前两个数据，确保以逗号开头
-                if (outboundDataGridView != null && i < outboundDataGridView.Rows.Count && !outboundDataGridView.Rows[i].IsNewRow)
+                // 记录支出列前两个数据，确保以逗号开头
+                if (expenseDataGridView != null && i < expenseDataGridView.Rows.Count && !expenseDataGridView.Rows[i].IsNewRow)
                 {
-                    for (int j = 0; j < Math.Min(2, outboundDataGridView.Columns.Count); j++)
+                    for (int j = 0; j < Math.Min(2, expenseDataGridView.Columns.Count); j++)
                     {
                         row.Append(",");
-                        string cellValue = outboundDataGridView.Rows[i].Cells[j].Value?.ToString() ?? "";
+                        string cellValue = expenseDataGridView.Rows[i].Cells[j].Value?.ToString() ?? "";
                         if (cellValue.Contains(","))
                         {
                             cellValue = "\"" + cellValue + "\"";
@@ -1577,10 +1577,10 @@ namespace AccountReconciliationApp
             AddTotalRow(totalSettlementAmount);
 
             // 重置自定义DataGridView
-            DataGridView outboundDataGridView = Class1.GetDataGridView(dataEntryPanel);
-            if (outboundDataGridView != null)
+            DataGridView expenseDataGridView = Class1.GetDataGridView(dataEntryPanel);
+            if (expenseDataGridView != null)
             {
-                outboundDataGridView.Rows.Clear();
+                expenseDataGridView.Rows.Clear();
             }
         }
 
@@ -2073,14 +2073,14 @@ namespace AccountReconciliationApp
                     if (values.Length >= 12)
                     {
                         // 读取第11列和第12列
-                        string supportValue = values[10].Trim('"');
-                        string cashValue = values[11].Trim('"');
+                        string expenseValue = values[10].Trim('"');
+                        string amountValue = values[11].Trim('"');
 
                         // 将值复制到 Class1 的 DataGridView
-                        class1DataGridView.Rows.Add(supportValue, cashValue);
+                        class1DataGridView.Rows.Add(expenseValue, amountValue);
 
 
-                        Console.WriteLine($"添加数据: 支出={supportValue}, 金额={cashValue}");
+                        Console.WriteLine($"添加数据: 支出={expenseValue}, 金额={amountValue}");
                     }
                 }
             }
