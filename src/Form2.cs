@@ -62,7 +62,6 @@ namespace AccountReconciliationApp
 
         private int additionalMargin = 20;
         private int smallMargin = 5;
-        private int i;
         private Label totalLabel;
         private TableLayoutPanel tableLayoutPanel;
         private const int Margin = 10;
@@ -110,8 +109,6 @@ namespace AccountReconciliationApp
             this.passwordHint = passwordHint;
 
             this.WindowState = FormWindowState.Maximized;
-            additionalMargin = 20;
-            smallMargin = 5;
 
             InitializeComponent();
             InitializeOssClient();
@@ -481,8 +478,7 @@ namespace AccountReconciliationApp
             // 在Form2中创建新面板和DataGridView的具体逻辑
             if (dataEntryPanel != null)
             {
-                DataGridView dataGridViewNew = Class1.CreateNewPanelWithTextBoxAndDataGridView(dataEntryPanel, this);
-                newDataGridView = dataGridViewNew; // 将新创建的 DataGridView 赋值给 newDataGridView
+                newDataGridView = Class1.CreateNewPanelWithTextBoxAndDataGridView(dataEntryPanel, this);
             }
             else
             {
@@ -523,11 +519,8 @@ namespace AccountReconciliationApp
                         // 检查是否有足够的列，并且第一列是否为 "合计"
                         if (parts.Length >= 7 && parts[0] == "合计")
                         {
-                            // 获取第七列的值
-                            string valueInColumn7 = parts[6];
-
-                            // 更新 amountTextBox4 的值
-                            amountTextBox4.Text = valueInColumn7;
+                            // 用第七列的值更新 amountTextBox4
+                            amountTextBox4.Text = parts[6];
 
                             // 找到目标行后跳出循环
                             break;
@@ -545,8 +538,7 @@ namespace AccountReconciliationApp
         {
             try
             {
-                string content = File.ReadAllText(filePath);
-                return content;
+                return File.ReadAllText(filePath);
             }
             catch (Exception ex)
             {
@@ -1726,9 +1718,7 @@ namespace AccountReconciliationApp
             // 显示 PasswordInputForm 窗体，并检查是否点击了“确定”按钮、密码是否正确
             if (passwordInputForm.ShowDialog() == DialogResult.OK && passwordInputForm.Password == password)
             {
-                // 如果点击了“确定”按钮且密码正确，则执行原有的逻辑
-                string enteredPassword = passwordInputForm.Password;
-                // 确保延续既有密码模块，并继续保留表格切换功能
+                // 如果点击了“确定”按钮且密码正确，则揭开对账数字
                 dataEntryPanel.Visible = true;
                 reconciliationPanel.Visible = false;
             }
