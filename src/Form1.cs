@@ -10,9 +10,9 @@ namespace AccountReconciliationApp
     {
         private string password; // 初始密码
         private string passwordHint; // 密码提示
-        private Form2 mainForm; // 添加主窗口引用
+        private Form2 mainForm; // 主窗口引用
 
-        // 添加更新器引用
+        // 更新器引用
         private WindowsFormsApp2进行最后测试密码隐藏.AutoUpdater _autoUpdater;
         private const string CurrentVersion = "1.0.1"; // 定义当前程序版本号
         private string passwordFilePath = "password.txt"; // 密码文件路径

@@ -75,7 +75,7 @@ namespace AccountReconciliationApp
             set { dataSavePath = value; }
         }
 
-        // 1. 初始化 totalSettlementAmount
+        // 初始化 totalSettlementAmount
         private decimal totalSettlementAmount = 0;
         public decimal TotalSettlementAmount
         {
@@ -195,7 +195,7 @@ namespace AccountReconciliationApp
                 }
             }
         }
-        // 从最新文件中获取库存列的方法 注：这个东西必须要保留住
+        // 从最新文件中获取库存列的方法
         private void FillStockColumnFromLatestFile()
         {
             // 文件保存路径
@@ -502,7 +502,7 @@ namespace AccountReconciliationApp
             {
                 // 获取选中的文件名
                 string fileName = savedTablesComboBox.SelectedItem.ToString();
-                //1. 使用Path.Combine 方法检查操作系统类型，并选择合适的路径分隔符
+                // 使用Path.Combine 方法检查操作系统类型，并选择合适的路径分隔符
                 string filePath = Path.Combine(dataSavePath, fileName + ".csv");
 
                 try
@@ -636,7 +636,7 @@ namespace AccountReconciliationApp
         }
 
         private bool isExiting = false; // Mono 的 Application.Exit 会再次触发本窗口的 FormClosing
-        protected override void OnFormClosing(FormClosingEventArgs e)//闭退成功
+        protected override void OnFormClosing(FormClosingEventArgs e)
         {
             base.OnFormClosing(e);
             if (isExiting) return;
@@ -1601,7 +1601,7 @@ namespace AccountReconciliationApp
             // 将备注文本框的值赋给DataGridView中的Column7列
             if (dataGridView.Columns.Contains("Column7"))
             {
-                // 在这里添加查找 txtRemark 控件的代码
+                // 查找 txtRemark 控件
                 TextBox textBox = dataEntryPanel.Controls
                     .OfType<TextBox>()
                     .FirstOrDefault(t => t.Name == "txtRemark");
@@ -1647,7 +1647,7 @@ namespace AccountReconciliationApp
                 "AD钙奶","豆奶","木瓜水","龟苓膏"
             };
 
-            // 在 InitializeDataGridView() 方法中修改列名的设置
+            // 列头的设置
             dataGridView.ColumnHeadersHeight = 45; // 设置列头高度为更高的值
 
             dataGridView.ColumnHeadersDefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter; // 设置列头文本居中
@@ -1750,7 +1750,7 @@ namespace AccountReconciliationApp
 
         private void LoadSavedTables()
         {
-            if (!Directory.Exists(dataSavePath))//【倒数第二步】遍历目录中的文件名并返回 根据目录浏览方式进行打开
+            if (!Directory.Exists(dataSavePath))//遍历目录中的文件名并返回 根据目录浏览方式进行打开
             {
                 Directory.CreateDirectory(dataSavePath);
             }
@@ -1769,8 +1769,8 @@ namespace AccountReconciliationApp
         {
             if (savedTablesComboBox.SelectedIndex >= 0)
             {
-                string fileName = savedTablesComboBox.SelectedItem.ToString();//逻辑运算单元①
-                string filePath = Path.Combine(dataSavePath, fileName + ".csv");//注：1.路径叠加——工作目录\保存文件路径\前边日期+文件格式
+                string fileName = savedTablesComboBox.SelectedItem.ToString();
+                string filePath = Path.Combine(dataSavePath, fileName + ".csv");//路径叠加——工作目录\保存文件路径\前边日期+文件格式
 
                 if (File.Exists(filePath))//首先判别文件是否存在，不存在则弹出报错提示 文件找不到
                 {
@@ -1778,7 +1778,7 @@ namespace AccountReconciliationApp
                     {
                         string[] lines = File.ReadAllLines(filePath, Encoding.UTF8);//读取文件内容 对接数据格式utf-8
 
-                        // 应用现有工作 同步抓取 amountTextBox1 | consumptionTextBox | 备注字段 的赋值
+                        // 同步抓取 amountTextBox1 | consumptionTextBox | 备注字段 的赋值
 
                         // 从首行搜索到全文字符串类型给 amountTextBox1的值启用字符形式
                         if (amountTextBox1 != null)
@@ -1809,7 +1809,6 @@ namespace AccountReconciliationApp
                                         string[] values = lines[lineIndex].Split(',');
                                         if (values.Length > amountColumnIndex)
                                         {
-                                            // 逻辑运算单元②
                                             string amountText = values[amountColumnIndex].Trim();
                                             // 从字符串中提取数字部分
                                             string numericAmountText = System.Text.RegularExpressions.Regex.Replace(amountText, @"[^0-9.]", "");
@@ -1916,7 +1915,7 @@ namespace AccountReconciliationApp
                         // 其次读取CSV文件并将数据添加到DataGridView
                         dataGridView.Rows.Clear();//清除指定的DataGridView控件中的所有行
                         bool isHeader = true;
-                        LoadClassDataFromFile(filePath);//调用强制赋值方案                                           
+                        LoadClassDataFromFile(filePath);
 
                         HashSet<string> shifts = new HashSet<string>();
                         HashSet<string> cashiers = new HashSet<string>();
